@@ -14,10 +14,10 @@ namespace Stubs
         [DllImport("libc", SetLastError = true)]
         private static extern int openpty(out int Master, out int Slave, byte[] Name, IntPtr Termios, IntPtr WinSize);
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern nint read(int Fd, byte[] Buffer, nint Count);
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern nint write(int Fd, byte[] Buffer, nint Count);
 
         [DllImport("libc")]
