@@ -18,7 +18,7 @@ namespace PLC0222.Port
                 // Input is cleared before sending, so bytes left from earlier traffic are not
                 // taken as the reply.
                 SerialPort.DiscardInBuffer();
-                System.Threading.Thread.Sleep(50);
+                Thread.Sleep(50);
                 SerialPort.Write(Buffer, 0, Buffer.Length);
                 // Waits until the output buffer has drained, so the second discard happens only
                 // after the whole frame is out.
@@ -52,14 +52,14 @@ namespace PLC0222.Port
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
                 SerialPort.ReadTimeout = 10;
-                System.Threading.Thread.Sleep(50);
+                Thread.Sleep(50);
                 Buffer = null;
                 while (stopwatch.Elapsed.TotalMilliseconds % 10000 < TimeOut)
                 {
                     while (SerialPort.BytesToRead > 0)
                     {
                         Buffer = Buffer == null ? new byte[0] : Buffer;
-                        System.Array.Resize<byte>(ref Buffer, Buffer.Length + 1);
+                        Array.Resize(ref Buffer, Buffer.Length + 1);
                         Buffer[Buffer.Length - 1] = (byte)SerialPort.ReadByte();
                         Length--;
                         // Stops at the requested count so that later bytes stay in the port for
@@ -103,17 +103,17 @@ namespace PLC0222.Port
                 stopwatch.Start();
                 SerialPort.ReadTimeout = 10;
                 SerialPort.RtsEnable = false;
-                System.Threading.Thread.Sleep(50);
+                Thread.Sleep(50);
                 Buffer = null;
                 while (stopwatch.Elapsed.TotalMilliseconds % 10000 < TimeOut)
                 {
                     while (SerialPort.BytesToRead > 0)
                     {
                         Buffer = Buffer == null ? new byte[0] : Buffer;
-                        System.Array.Resize<byte>(ref Buffer, Buffer.Length + 1);
+                        Array.Resize(ref Buffer, Buffer.Length + 1);
                         Buffer[Buffer.Length - 1] = (byte)SerialPort.ReadByte();
                     }
-                    System.Threading.Thread.Sleep(1);
+                    Thread.Sleep(1);
                 }
                 stopwatch.Stop();
                 return true;
